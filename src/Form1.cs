@@ -930,7 +930,7 @@ namespace WindowsApplication1
                     string thisOutPath = txtOutPath.Text + thisFolderName + "\\";
                     // Removes the root folder name as GetSafePath leaves it. This must run after
                     // GetSafePath so that the lower-cased, underscored form matches.
-                    thisOutPath = GetSafePath(thisOutPath); thisOutPath = thisOutPath.Replace(@"\\Top_of_Personal_Folders", "");
+                    thisOutPath = GetSafePath(thisOutPath); thisOutPath = thisOutPath.Replace(@"\\top_of_personal_folders", "");
 
                     string thisFileName = rItem.Subject;
                     if (thisFileName == null) thisFileName = "<No_Subject>";
@@ -1081,10 +1081,9 @@ namespace WindowsApplication1
 		}
 		
 		/// <summary>
-		/// Turns a subject into a file name under outpath and returns one of two shapes. With no
-		/// clash it returns outpath + "\\" + name with no extension. With a clash it returns only
-		/// the bare numbered name, such as "report(2)". The caller strips outpath + "\\" and
-		/// appends the extension, so both shapes come out right there.
+		/// Turns a subject into a file name under outpath and returns outpath + "\\" + name with
+		/// no extension; with a clash the name is numbered, such as "report(2)". The caller strips
+		/// outpath + "\\" and appends the extension.
 		/// </summary>
 		private string GetCertainFileName(string outpath, string filename)
 		{
@@ -1100,10 +1099,9 @@ namespace WindowsApplication1
             try
             {
                 // Names are cut to 59 characters. The dot was already replaced, so GetExtension is
-                // empty here and a 70-character subject keeps its first 59 characters plus a
-                // trailing ".".
+                // empty here and a 70-character subject keeps its first 59 characters.
                 if (Path.GetFileNameWithoutExtension(filename).Length > 59)
-                    filename = Path.GetFileNameWithoutExtension(filename).Substring(0, 59) + "." + Path.GetExtension(filename);
+                    filename = Path.GetFileNameWithoutExtension(filename).Substring(0, 59) + Path.GetExtension(filename);
             }
             catch
             {
@@ -1116,10 +1114,9 @@ namespace WindowsApplication1
             // instead of their own folder.
             if (outpath.Length + filename.Length >= 240)
             {
-                // No separator is added after "PathTooLong", so later concatenation runs the
-                // folder and file names together. DoSaveThisOne recognises the redirect only by
-                // finding "\PathTooLong\" in the returned string.
-                outpath = txtOutPath.Text + "PathTooLong";
+                // DoSaveThisOne recognises the redirect only by finding "\PathTooLong\" in the
+                // returned string.
+                outpath = txtOutPath.Text + "PathTooLong\\";
                 try
                 {
                     if (!Directory.Exists(outpath))
@@ -1186,8 +1183,9 @@ namespace WindowsApplication1
 
                 }
 
-                // Only the name is returned here, with no path and no extension.
-                return Path.GetFileNameWithoutExtension(GoodFilename);
+                // The numbered name is returned in the same shape as a free one, so that a clash
+                // in "PathTooLong" is saved there too.
+                return outpath + "\\" + Path.GetFileNameWithoutExtension(GoodFilename);
             }
             else
                 return outpath + "\\" + filename;
