@@ -19,11 +19,11 @@ static class Ui
 	const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
 	/// <summary>Starts Form1 as Main does, on a registry without the program's keys.</summary>
-	public static Form1 Start(List<string> captions = null)
+	public static Form1 Start()
 	{
 		Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\CalneVo", false);
 		Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\XBitEaME", false);
-		return Restart(captions);
+		return Restart();
 	}
 
 	/// <summary>Starts Form1 again on the registry as it stands.</summary>
@@ -46,7 +46,8 @@ static class Ui
 		return Answer(() => typeof(Form1).GetMethod(handler, Private).Invoke(form, new object[] { form, EventArgs.Empty }), answer);
 	}
 
-	static List<string> Answer(Action action, DialogResult answer = DialogResult.OK)
+	/// <summary>Runs an action, answers every modal dialog it opens, and returns their captions.</summary>
+	public static List<string> Answer(Action action, DialogResult answer = DialogResult.OK)
 	{
 		var captions = new List<string>();
 		using (var timer = new Timer { Interval = 100 })
