@@ -529,6 +529,9 @@ namespace WindowsApplication1
 				catch(Exception LogWriteException)
 				{
 					chkLogToFile.Checked=false;
+					// The run's end closes the writer only while the box is checked, so it is
+					// closed here.
+					try { sw.Close(); } catch { }
 					DialogResult WriteLogDr;
 					WriteLogDr = MessageBox.Show("Could Not Write Log File \r\n"+LogWriteException.Message +" \r\n\r\n Continue?","Error",MessageBoxButtons.YesNo,MessageBoxIcon.Error);
 					if(WriteLogDr==DialogResult.No)
@@ -712,7 +715,7 @@ namespace WindowsApplication1
             LogThis(" Finished: " + System.DateTime.Now.ToLongDateString() + " " + System.DateTime.Now.ToLongTimeString() + " ");
             LogThis(" ============================================================== ");
             // chkLogToFile may have been cleared during the run if a write failed, in which case
-            // the writer is left as it is.
+            // LogThis has already closed the writer.
             if (chkLogToFile.Checked)
             {
                 try
