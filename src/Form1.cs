@@ -478,12 +478,12 @@ namespace WindowsApplication1
 			for(int a =1; a <= thisFolder.Items.Count; a++)
 			{
 				RDOMail rItem;
-				rItem = (RDOMail)thisFolder.Items[a];
+				rItem = thisFolder.Items[a];
 				DoSaveThisOne(thisPath + SafeFileName(thisFolder.Name), rItem);
 			}
 			for(int i = 1; i <= thisFolder.Folders.Count; i++)
 			{
-				RDOFolder aFolder = (RDOFolder)thisFolder.Folders[i];
+				RDOFolder aFolder = thisFolder.Folders[i];
                 // The child folder is created in full before the recursion, so DoSaveThisOne finds
                 // it already present.
                 string safePath = GetSafePath(txtOutPath.Text + thisPath + "\\" + SafeFileName(thisFolder.Name) + "\\" + SafeFileName(aFolder.Name));
@@ -492,7 +492,7 @@ namespace WindowsApplication1
                     if (!Directory.Exists(safePath))
                         Directory.CreateDirectory(safePath);
 						TraverseFolder(thisPath + "\\" + SafeFileName(thisFolder.Name) + "\\",
-							(RDOFolder)thisFolder.Folders[i]);
+							thisFolder.Folders[i]);
 
 				}
 				catch(Exception E)
@@ -578,10 +578,10 @@ namespace WindowsApplication1
                         {
                                 RDOFolder objOutlookFolder;
                                 objOutlookFolder =
-                                        objSession.Stores[(object)i].IPMRootFolder;
+                                        objSession.Stores[i].IPMRootFolder;
                                 // The relative path starts "profile\store\", and TraverseFolder
                                 // adds each folder name below that.
-                                TraverseFolder(strProfile + "\\" + objSession.Stores[(object)i].Name + "\\", objOutlookFolder);
+                                TraverseFolder(strProfile + "\\" + objSession.Stores[i].Name + "\\", objOutlookFolder);
 
                         }
 						objSession.Logoff();
