@@ -492,7 +492,7 @@ namespace WindowsApplication1
                     if (!Directory.Exists(safePath))
                         Directory.CreateDirectory(safePath);
 						TraverseFolder(thisPath + "\\" + SafeFileName(thisFolder.Name) + "\\",
-							thisFolder.Folders[i]);
+							aFolder);
 
 				}
 				catch(Exception E)
